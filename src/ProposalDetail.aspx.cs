@@ -106,7 +106,7 @@ public partial class ProjectApplication_ProposalDetail : Page
                 DataTable dt = projectDAL.GetList("Status='" + ProjectStatus.Running.ToString() + "' AND UserID=" + pp.UserID).Tables[0];
                 if (dt.Rows.Count > 0)
                 {
-                    this.ClientScript.RegisterClientScriptBlock(typeof(Page), "ttttsdfwechr", "<script>alert('该用户存在运行中的项目，暂不能创建新项目！');</script>");
+                    this.ClientScript.RegisterClientScriptBlock(typeof(Page), "runningProject", "<script>alert('该用户存在运行中的项目，暂不能创建新项目！');</script>");
                     return;
                 }
 
@@ -221,7 +221,7 @@ public partial class ProjectApplication_ProposalDetail : Page
         catch (Exception ex)
         {
             QuasaLia.WACommon.Log.Logger.WriteErrorLog("批准建议并生成项目创建码出错，错误信息：" + ex);
-            this.ClientScript.RegisterClientScriptBlock(typeof(Page), "errorrrr", "<script>alert('批准建议并生成项目创建码出错，请联系管理员。');</script>");
+            this.ClientScript.RegisterClientScriptBlock(typeof(Page), "error", "<script>alert('批准建议并生成项目创建码出错，请联系管理员。');</script>");
         }
     }
 
