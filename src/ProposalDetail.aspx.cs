@@ -25,7 +25,6 @@ public partial class ProjectApplication_ProposalDetail : Page
     private QuasaLia.WADAL.Management.Administrators adminDAL = new QuasaLia.WADAL.Management.Administrators();
     private QuasaLia.WADAL.Users.User userDAL = new QuasaLia.WADAL.Users.User();
     private QuasaLia.WADAL.Management.OperationalTransaction otDAL = new QuasaLia.WADAL.Management.OperationalTransaction();
-    private QuasaLia.WADAL.Projects.ProjectProposal dalProposal = new QuasaLia.WADAL.Projects.ProjectProposal();
 
     #region 属性
     /// <summary>
@@ -76,7 +75,7 @@ public partial class ProjectApplication_ProposalDetail : Page
 
     private void ShowProposal(int proposalId)
     {
-        ProjectProposal pps = dalProposal.GetModel(proposalId);
+        ProjectProposal pps = proposalDAL.GetModel(proposalId);
         User user = userDAL.GetModel((int)pps.UserID);
         pd1.Proposal = pps;
         //修改项目建议状态为已批准或拒绝时，
@@ -183,8 +182,7 @@ public partial class ProjectApplication_ProposalDetail : Page
 
                 //邮件：为提议者生成电邮，
                 BingoEmail email = MailServer.Instance.CreateBingoEmail("no-reply");
-                QuasaLia.WADAL.Users.User user = new QuasaLia.WADAL.Users.User();
-                User userModel = user.GetModel((int)pp.UserID);
+                User userModel = userDAL.GetModel((int)pp.UserID);
                 if (userModel != null)
                 {
                     Dictionary<string, string> parameters = new Dictionary<string, string>();
@@ -285,8 +283,7 @@ public partial class ProjectApplication_ProposalDetail : Page
 
         //邮件
         BingoEmail email = MailServer.Instance.CreateBingoEmail("no-reply");
-        QuasaLia.WADAL.Users.User user = new QuasaLia.WADAL.Users.User();
-        User userModel = user.GetModel((int)pp.UserID);
+        User userModel = userDAL.GetModel((int)pp.UserID);
         if (userModel != null)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
