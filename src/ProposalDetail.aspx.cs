@@ -132,7 +132,7 @@ public partial class ProjectApplication_ProposalDetail : Page
                     ProjectCreationCode pcc = new ProjectCreationCode()
                     {
                         CreateCode = createCode,
-                        ExpiredDate = DateTime.Now.AddDays(int.Parse(ConfigurationManager.AppSettings["CreationCodeExpiredPeriod"].ToString())),
+                        ExpiredDate = DateTime.Now.AddDays(int.Parse(ConfigurationManager.AppSettings["CreationCodeExpiredPeriod"])),
                         IsUsed = false,
                         UserID = (int)pp.UserID,
                         ProposalID = pp.ProposalID,
